@@ -75,8 +75,8 @@ namespace canlibCLSNET.Tests
 
             canSetAcceptanceFilter(rx, 1, 0x7FF, 0);
             Assert.False(Delivered(rx));
-            canSetAcceptanceFilter(rx, 1, 0x7FF, 1);
             canSetAcceptanceFilter(rx, 0, 0, 0);
+            canSetAcceptanceFilter(rx, 1, 0x7FF, 1);
             Assert.True(Delivered(rx));
 
             canAccept(rx, 0, canFILTER_REJECT);
@@ -100,11 +100,15 @@ namespace canlibCLSNET.Tests
         }
 
         [Fact]
-        public void AutoResponseBufferAnswersAndWithRtrOnlyLetsDataFramesBy()
+        public void AutoResponseBufferAnswersMatchingFramesAndWithRtrOnlyNoDataFrames()
         {
             Int32 answer = (Int32)canObjBufAllocate(rx, canOBJBUF_TYPE_AUTO_RESPONSE);
             Assert.False(Delivered(tx));
             canObjBufEnable(rx, answer);
+            Assert.True(Delivered(tx));
+            canObjBufSetFilter(rx, answer, 1, 0x7FF);
+            Assert.False(Delivered(tx));
+            canObjBufSetFilter(rx, answer, 0, 0x7FF);
             Assert.True(Delivered(tx));
 
             Assert.Equal(canOK, canObjBufSetFlags(rx, answer, canOBJBUF_AUTO_RESPONSE_RTR_ONLY));
