@@ -769,7 +769,6 @@ namespace canlibCLSNET
         {
             // The out parameter must be assigned before returning. It is always 0 here, and the
             // status always reports canERR_NOT_IMPLEMENTED.
-            resultingChannel = new Int32();
             resultingChannel = 0;
             return canStatus.canERR_NOT_IMPLEMENTED;
         }
@@ -785,7 +784,7 @@ namespace canlibCLSNET
         {
             // The action and timeout are passed as signed Int32, unlike kvBeep, which narrows its
             // duration to UInt32.
-            return (canStatus)Module.kvFlashLeds(hnd, (Int32)action, (Int32)timeout);
+            return (canStatus)Module.kvFlashLeds(hnd, action, timeout);
         }
         
 
@@ -824,32 +823,28 @@ namespace canlibCLSNET
 
         unsafe public static canStatus kvTimeDomainDelete([In] Object domain)
         {
-            nint val = new nint();
             // Only a boxed nint is accepted. Any other boxed type, including a boxed Int32 or
             // IntPtr, is rejected with canERR_PARAM before any native call is made. A null domain
             // throws on GetType instead of returning a status.
-            if (domain.GetType() != val.GetType())
+            if (domain.GetType() != typeof(nint))
             {
                 return canStatus.canERR_PARAM;
             }
             // Unboxing is safe here because the type was matched exactly above. The pointer value
             // is then handed to the driver as is.
-            val = (nint)domain;
-            return (canStatus)Module.kvTimeDomainDelete((void*)val);
+            return (canStatus)Module.kvTimeDomainDelete((void*)(nint)domain);
         }
 
 
         unsafe public static canStatus kvTimeDomainResetTime([In] Object domain)
         {
-            nint val = new nint();
             // Same boxed-nint check as kvTimeDomainDelete. The driver only ever sees a domain that
             // was boxed as nint.
-            if (domain.GetType() != val.GetType())
+            if (domain.GetType() != typeof(nint))
             {
                 return canStatus.canERR_PARAM;
             }
-            val = (nint)domain;
-            return (canStatus)Module.kvTimeDomainResetTime((void*)val);
+            return (canStatus)Module.kvTimeDomainResetTime((void*)(nint)domain);
         }
 
 
@@ -866,27 +861,23 @@ namespace canlibCLSNET
 
         unsafe public static canStatus kvTimeDomainAddHandle([In] Object domain, Int32 handle)
         {
-            nint val = new nint();
             // Same boxed-nint check as kvTimeDomainDelete, applied before the handle is added.
-            if (domain.GetType() != val.GetType())
+            if (domain.GetType() != typeof(nint))
             {
                 return canStatus.canERR_PARAM;
             }
-            val = (nint)domain;
-            return (canStatus)Module.kvTimeDomainAddHandle((void*)val, handle);
+            return (canStatus)Module.kvTimeDomainAddHandle((void*)(nint)domain, handle);
         }
 
 
         unsafe public static canStatus kvTimeDomainRemoveHandle([In] Object domain, Int32 handle)
         {
-            nint val = new nint();
             // Same boxed-nint check as kvTimeDomainDelete, applied before the handle is removed.
-            if (domain.GetType() != val.GetType())
+            if (domain.GetType() != typeof(nint))
             {
                 return canStatus.canERR_PARAM;
             }
-            val = (nint)domain;
-            return (canStatus)Module.kvTimeDomainRemoveHandle((void*)val, handle);
+            return (canStatus)Module.kvTimeDomainRemoveHandle((void*)(nint)domain, handle);
         }
 
 
