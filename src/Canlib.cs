@@ -39,7 +39,7 @@ namespace canlibCLSNET
         /// <summary>
         /// This value is the OR of the two overrun bits: 0x200 | 0x400 = 0x600.
         /// </summary>
-        public const Int32 canSTAT_OVERRUN = 0x00000600; // canSTAT_HW_OVERRUN | canSTAT_SW_OVERRUN
+        public const Int32 canSTAT_OVERRUN = canSTAT_HW_OVERRUN | canSTAT_SW_OVERRUN;
 
         // 8-bit mask for pure message flags, as used by kvFilterSetFlags.
         public const Int32 canMSG_MASK = 0x00ff;
