@@ -416,7 +416,7 @@ namespace canlibCLSNET
 
         public const Int32 canOBJBUF_AUTO_RESPONSE_RTR_ONLY = 1;
 
-        // for canGetVersionEx
+        // for canProbeVersion
         public const Int32 canVERSION_DONT_ACCEPT_LATER = 1;        // do not allow versions newer than driver
         public const Int32 canVERSION_DONT_ACCEPT_BETAS = 2;        // do not allow beta versions
 
@@ -823,8 +823,8 @@ namespace canlibCLSNET
 
         unsafe public static canStatus kvTimeDomainDelete([In] Object domain)
         {
-            // Only a boxed nint is accepted. Any other boxed type, including a boxed Int32 or
-            // IntPtr, is rejected with canERR_PARAM before any native call is made. A null domain
+            // Only a boxed nint (IntPtr) is accepted. Any other boxed type, including a boxed
+            // Int32, is rejected with canERR_PARAM before any native call is made. A null domain
             // throws on GetType instead of returning a status.
             if (domain.GetType() != typeof(nint))
             {
