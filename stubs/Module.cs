@@ -80,15 +80,15 @@ namespace canlibCLSNET
         }
 
         // Runs f on an open handle.
-        static canStatus Do(Int32 hnd, Func<Handle, canStatus> f) =>
+        static canStatus OnHandle(Int32 hnd, Func<Handle, canStatus> f) =>
             Ready(() => handles.TryGetValue(hnd, out Handle h) ? f(h) : canERR_INVHANDLE);
 
         // Runs f on an object buffer allocated on an open handle.
-        static canStatus Buf(Int32 hnd, Int32 idx, Func<Handle, ObjBuf, canStatus> f) =>
-            Do(hnd, h => idx >= 0 && idx < bufferCount && h.buffers[idx] != null ? f(h, h.buffers[idx]) : canERR_PARAM);
+        static canStatus OnBuffer(Int32 hnd, Int32 idx, Func<Handle, ObjBuf, canStatus> f) =>
+            OnHandle(hnd, h => idx >= 0 && idx < bufferCount && h.buffers[idx] != null ? f(h, h.buffers[idx]) : canERR_PARAM);
 
         // Runs f for an index inside the list of parameter entries.
-        static canStatus Entry(Int32 index, Func<canStatus> f) =>
+        static canStatus OnEntry(Int32 index, Func<canStatus> f) =>
             Ready(() => index >= 0 && index < entries.Count ? f() : canERR_PARAM);
 
         // canERR_PARAM when the arguments are not valid, else canOK after doing a.
@@ -174,7 +174,7 @@ namespace canlibCLSNET
             return (canStatus)hnd;
         });
 
-        public static canStatus canClose(Int32 hnd) => Do(hnd, h =>
+        public static canStatus canClose(Int32 hnd) => OnHandle(hnd, h =>
         {
             canObjBufFreeAll(hnd);
             foreach (HashSet<Int32> members in domains.Values)
@@ -189,29 +189,29 @@ namespace canlibCLSNET
 
         public static canStatus canSetBusParams(Int32 hnd, Int32 freq, UInt32 tseg1, UInt32 tseg2,
                                                 UInt32 sjw, UInt32 noSamp, UInt32 syncmode) =>
-            Do(hnd, h => SetRate(Rate(freq, tseg1, tseg2, sjw, noSamp), r => h.bitrate = r));
+            OnHandle(hnd, h => SetRate(Rate(freq, tseg1, tseg2, sjw, noSamp), r => h.bitrate = r));
 
         public static canStatus canSetBitrate(Int32 hnd, Int32 bitrate) =>
-            Do(hnd, h => SetRate(Rate(bitrate), r => h.bitrate = r));
+            OnHandle(hnd, h => SetRate(Rate(bitrate), r => h.bitrate = r));
 
         // The bit rate of an 8 MHz CAN clock with the two bus timing register bytes.
         public static canStatus canSetBusParamsC200(Int32 hnd, Byte btr0, Byte btr1) =>
-            Do(hnd, h => SetRate(8000000 / ((btr0 & 0x3F) + 1) / (3 + (btr1 & 0x0F) + ((btr1 >> 4) & 7)), r => h.bitrate = r));
+            OnHandle(hnd, h => SetRate(8000000 / ((btr0 & 0x3F) + 1) / (3 + (btr1 & 0x0F) + ((btr1 >> 4) & 7)), r => h.bitrate = r));
 
         public static canStatus canSetBusOutputControl(Int32 hnd, UInt32 drivertype) =>
-            Do(hnd, h => Check(drivertype is canDRIVER_OFF or canDRIVER_SILENT or canDRIVER_NORMAL or canDRIVER_SELFRECEPTION,
-                               () => h.driver = drivertype));
+            OnHandle(hnd, h => Check(drivertype is canDRIVER_OFF or canDRIVER_SILENT or canDRIVER_NORMAL or canDRIVER_SELFRECEPTION,
+                                     () => h.driver = drivertype));
 
         public static canStatus canSetDriverMode(Int32 hnd, Int32 lineMode, Int32 resNet) =>
-            Do(hnd, h => Check((lineMode == canTRANSCEIVER_LINEMODE_NA
-                                || lineMode >= canTRANSCEIVER_LINEMODE_SWC_SLEEP && lineMode <= canTRANSCEIVER_LINEMODE_OEM4)
-                               && resNet >= canTRANSCEIVER_RESNET_NA && resNet <= canTRANSCEIVER_RESNET_SLAVE));
+            OnHandle(hnd, h => Check((lineMode == canTRANSCEIVER_LINEMODE_NA
+                                      || lineMode >= canTRANSCEIVER_LINEMODE_SWC_SLEEP && lineMode <= canTRANSCEIVER_LINEMODE_OEM4)
+                                     && resNet >= canTRANSCEIVER_RESNET_NA && resNet <= canTRANSCEIVER_RESNET_SLAVE));
 
-        public static canStatus canBusOn(Int32 hnd) => Do(hnd, h => OK(() => h.onBus = true));
+        public static canStatus canBusOn(Int32 hnd) => OnHandle(hnd, h => OK(() => h.onBus = true));
 
-        public static canStatus canBusOff(Int32 hnd) => Do(hnd, h => OK(() => h.onBus = false));
+        public static canStatus canBusOff(Int32 hnd) => OnHandle(hnd, h => OK(() => h.onBus = false));
 
-        public static canStatus canResetBus(Int32 hnd) => Do(hnd, h =>
+        public static canStatus canResetBus(Int32 hnd) => OnHandle(hnd, h =>
         {
             canBusOff(hnd);
             return canBusOn(hnd);
@@ -225,7 +225,7 @@ namespace canlibCLSNET
         public static canStatus canSetNotify(Int32 hnd, HWND__* window, UInt32 flags)
         {
             nint w = (nint)window;
-            return Do(hnd, h => OK(() =>
+            return OnHandle(hnd, h => OK(() =>
             {
                 h.window = w;
                 h.notifyFlags = flags;
@@ -238,19 +238,19 @@ namespace canlibCLSNET
                 return ready && handles.TryGetValue(hnd, out Handle h) ? (UInt32)(clock.ElapsedMilliseconds - h.start) : 0;
         }
 
-        public static canStatus canRequestChipStatus(Int32 hnd) => Do(hnd, h => canOK);
+        public static canStatus canRequestChipStatus(Int32 hnd) => OnHandle(hnd, h => canOK);
 
-        public static canStatus canRequestBusStatistics(Int32 hnd) => Do(hnd, h => canOK);
+        public static canStatus canRequestBusStatistics(Int32 hnd) => OnHandle(hnd, h => canOK);
 
-        public static canStatus kvBeep(Int32 hnd, Int32 freq, UInt32 duration) => Do(hnd, h => canOK);
+        public static canStatus kvBeep(Int32 hnd, Int32 freq, UInt32 duration) => OnHandle(hnd, h => canOK);
 
         public static canStatus kvFlashLeds(Int32 hnd, Int32 action, Int32 timeout) =>
-            Do(hnd, h => Check(action >= kvLED_ACTION_ALL_LEDS_ON && action <= kvLED_ACTION_LED_3_OFF));
+            OnHandle(hnd, h => Check(action >= kvLED_ACTION_ALL_LEDS_ON && action <= kvLED_ACTION_LED_3_OFF));
 
         // Frames leave at once, so the transmit queue is always empty.
-        public static canStatus canWriteSync(Int32 hnd, UInt32 timeout) => Do(hnd, h => canOK);
+        public static canStatus canWriteSync(Int32 hnd, UInt32 timeout) => OnHandle(hnd, h => canOK);
 
-        public static canStatus canFlushTransmitQueue(Int32 hnd) => Do(hnd, h => canOK);
+        public static canStatus canFlushTransmitQueue(Int32 hnd) => OnHandle(hnd, h => canOK);
 
         //
         // Bus traffic
@@ -278,7 +278,7 @@ namespace canlibCLSNET
             Monitor.PulseAll(sync);
         }
 
-        public static canStatus canAccept(Int32 hnd, Int32 envelope, UInt32 flag) => Do(hnd, h =>
+        public static canStatus canAccept(Int32 hnd, Int32 envelope, UInt32 flag) => OnHandle(hnd, h =>
         {
             switch (flag)
             {
@@ -294,7 +294,7 @@ namespace canlibCLSNET
         });
 
         public static canStatus canSetAcceptanceFilter(Int32 hnd, UInt32 code, UInt32 mask, Int32 is_extended) =>
-            Do(hnd, h => OK(() =>
+            OnHandle(hnd, h => OK(() =>
             {
                 Int32 i = is_extended != 0 ? 1 : 0;
                 h.code[i] = code;
@@ -303,7 +303,7 @@ namespace canlibCLSNET
 
         // canOK once the receive queue holds a frame with that identifier, canERR_TIMEOUT after
         // timeout milliseconds without one. The frame stays in the queue.
-        static canStatus Wait(Int32 hnd, Int32 id, UInt32 timeout) => Do(hnd, h =>
+        static canStatus Wait(Int32 hnd, Int32 id, UInt32 timeout) => OnHandle(hnd, h =>
         {
             Int64 end = clock.ElapsedMilliseconds + timeout;
             while (!h.queue.Exists(f => id == CANID_WILDCARD || f.id == id))
@@ -322,13 +322,13 @@ namespace canlibCLSNET
 
         public static canStatus canWaitForEvent(Int32 hnd, UInt32 timeout) => Wait(hnd, CANID_WILDCARD, timeout);
 
-        public static canStatus canFlushReceiveQueue(Int32 hnd) => Do(hnd, h => OK(h.queue.Clear));
+        public static canStatus canFlushReceiveQueue(Int32 hnd) => OnHandle(hnd, h => OK(h.queue.Clear));
 
         //
         // Object buffers
         //
 
-        public static canStatus canObjBufAllocate(Int32 hnd, Int32 type) => Do(hnd, h =>
+        public static canStatus canObjBufAllocate(Int32 hnd, Int32 type) => OnHandle(hnd, h =>
         {
             if (type != canOBJBUF_TYPE_AUTO_RESPONSE && type != canOBJBUF_TYPE_PERIODIC_TX)
                 return canERR_PARAM;
@@ -346,13 +346,13 @@ namespace canlibCLSNET
             b.timer = null;
         }
 
-        public static canStatus canObjBufFree(Int32 hnd, Int32 idx) => Buf(hnd, idx, (h, b) => OK(() =>
+        public static canStatus canObjBufFree(Int32 hnd, Int32 idx) => OnBuffer(hnd, idx, (h, b) => OK(() =>
         {
             Stop(b);
             h.buffers[idx] = null;
         }));
 
-        public static canStatus canObjBufFreeAll(Int32 hnd) => Do(hnd, h =>
+        public static canStatus canObjBufFreeAll(Int32 hnd) => OnHandle(hnd, h =>
         {
             for (Int32 idx = 0; idx < bufferCount; idx++)
                 canObjBufFree(hnd, idx);
@@ -360,24 +360,24 @@ namespace canlibCLSNET
         });
 
         public static canStatus canObjBufSetFilter(Int32 hnd, Int32 idx, UInt32 code, UInt32 mask) =>
-            Buf(hnd, idx, (h, b) => OK(() =>
+            OnBuffer(hnd, idx, (h, b) => OK(() =>
             {
                 b.code = code;
                 b.mask = mask;
             }));
 
         public static canStatus canObjBufSetFlags(Int32 hnd, Int32 idx, UInt32 flags) =>
-            Buf(hnd, idx, (h, b) => Check(flags == 0 || flags == canOBJBUF_AUTO_RESPONSE_RTR_ONLY, () => b.flags = flags));
+            OnBuffer(hnd, idx, (h, b) => Check(flags == 0 || flags == canOBJBUF_AUTO_RESPONSE_RTR_ONLY, () => b.flags = flags));
 
         public static canStatus canObjBufSetPeriod(Int32 hnd, Int32 idx, UInt32 period) =>
-            Buf(hnd, idx, (h, b) => OK(() => b.period = period));
+            OnBuffer(hnd, idx, (h, b) => OK(() => b.period = period));
 
         public static canStatus canObjBufSetMsgCount(Int32 hnd, Int32 idx, UInt32 count) =>
-            Buf(hnd, idx, (h, b) => OK(() => b.count = count));
+            OnBuffer(hnd, idx, (h, b) => OK(() => b.count = count));
 
         // An auto-response buffer starts answering; a periodic one sends its frame every period
         // (at least 1 ms) on a timer, until its message count is reached.
-        public static canStatus canObjBufEnable(Int32 hnd, Int32 idx) => Buf(hnd, idx, (h, b) =>
+        public static canStatus canObjBufEnable(Int32 hnd, Int32 idx) => OnBuffer(hnd, idx, (h, b) =>
         {
             if (b.type == canOBJBUF_TYPE_PERIODIC_TX && b.period == 0)
                 return canERR_PARAM;
@@ -405,10 +405,10 @@ namespace canlibCLSNET
             }
         }
 
-        public static canStatus canObjBufDisable(Int32 hnd, Int32 idx) => Buf(hnd, idx, (h, b) => OK(() => Stop(b)));
+        public static canStatus canObjBufDisable(Int32 hnd, Int32 idx) => OnBuffer(hnd, idx, (h, b) => OK(() => Stop(b)));
 
         public static canStatus canObjBufSendBurst(Int32 hnd, Int32 idx, UInt32 burstlen) =>
-            Buf(hnd, idx, (h, b) => Check(b.type == canOBJBUF_TYPE_PERIODIC_TX && burstlen <= maxBurst, () =>
+            OnBuffer(hnd, idx, (h, b) => Check(b.type == canOBJBUF_TYPE_PERIODIC_TX && burstlen <= maxBurst, () =>
             {
                 for (UInt32 i = 0; i < burstlen; i++)
                     Send(h, bufferFrame, false);
@@ -426,20 +426,20 @@ namespace canlibCLSNET
 
         public static canStatus canParamGetCount() => Ready(() => (canStatus)entries.Count);
 
-        public static canStatus canParamDeleteEntry(Int32 index) => Entry(index, () => OK(() => entries.RemoveAt(index)));
+        public static canStatus canParamDeleteEntry(Int32 index) => OnEntry(index, () => OK(() => entries.RemoveAt(index)));
 
         public static canStatus canParamSwapEntries(Int32 index1, Int32 index2) =>
-            Entry(index1, () => Entry(index2, () => OK(() => (entries[index1], entries[index2]) = (entries[index2], entries[index1]))));
+            OnEntry(index1, () => OnEntry(index2, () => OK(() => (entries[index1], entries[index2]) = (entries[index2], entries[index1]))));
 
-        public static canStatus canParamGetChannelNumber(Int32 index) => Entry(index, () => (canStatus)entries[index].channel);
+        public static canStatus canParamGetChannelNumber(Int32 index) => OnEntry(index, () => (canStatus)entries[index].channel);
 
         public static canStatus canParamSetChannelNumber(Int32 index, Int32 channel) =>
-            Entry(index, () => OK(() => entries[index] = (channel, entries[index].bitrate)));
+            OnEntry(index, () => OK(() => entries[index] = (channel, entries[index].bitrate)));
 
         public static canStatus canParamSetBusParams(Int32 index, Int32 bitrate, UInt32 tseg1, UInt32 tseg2,
                                                      UInt32 sjw, UInt32 noSamp) =>
-            Entry(index, () => SetRate(Rate(bitrate, tseg1, tseg2, sjw, noSamp),
-                                       r => entries[index] = (entries[index].channel, r)));
+            OnEntry(index, () => SetRate(Rate(bitrate, tseg1, tseg2, sjw, noSamp),
+                                         r => entries[index] = (entries[index].channel, r)));
 
         public static canStatus canParamCommitChanges() => Ready(() => canOK);
 
@@ -452,7 +452,7 @@ namespace canlibCLSNET
         public static canStatus kvTimeDomainAddHandle(void* domain, Int32 hnd)
         {
             nint d = (nint)domain;
-            return Do(hnd, h => Check(d != 0, () =>
+            return OnHandle(hnd, h => Check(d != 0, () =>
             {
                 if (!domains.ContainsKey(d))
                     domains[d] = new HashSet<Int32>();
